@@ -61,8 +61,8 @@ namespace WwiseProjectZipper
                     if (m_settings.MakeMedioInfoFile)
                         AddMediaInfoFile(projectInfo.m_originals.m_path, mediaFiles, zipStream);
 
-                    if (m_settings.PackWavFiles)
-                        AddWAVFiles(projectInfo.m_originals.m_path, Path.GetDirectoryName(projectInfo.m_projectPath), mediaFiles, zipStream);
+                    // .wav files go in with PackWavFiles and .mid files with PackMidFiles.
+                    AddWAVFiles(projectInfo.m_originals.m_path, Path.GetDirectoryName(projectInfo.m_projectPath), mediaFiles.FindAll(file => Path.GetExtension(file) == ".wav" ? m_settings.PackWavFiles : m_settings.PackMidFiles), zipStream);
 
                     if (m_settings.IncludeProfiler)
                         AddProfilerFiles(profFiles, zipStream);
@@ -166,11 +166,12 @@ namespace WwiseProjectZipper
                 string zipFile = file.Remove(0, projectDir.Length);
                 // The relative name keeps its leading separator: "C:\P\Actors\a.wwu" under "C:\P"
                 // gives "\Actors\a.wwu". Only names whose top-level part starts with a dot, such
-                // as "\.git\...", are skipped below, and they still advance the progress bar.
+                // as "\.git\..." ("/.git/..." under Mono), are skipped below, and they still
+                // advance the progress bar.
                 ReportProgress(String.Format("Zipping '{0}'", zipFile));
 
                 // Exclude hidden directories
-                if (!zipFile.StartsWith(@"\."))
+                if (!zipFile.StartsWith(Path.DirectorySeparatorChar + "."))
                     AddFile(Path.GetDirectoryName(zipFile), file, io_zipStream);
             }
         }

@@ -70,9 +70,9 @@ namespace WwiseProjectZipper
 
         static private OriginalsInfo GetOriginalsInfoFromUserSettings(string in_projectPath)
         {
-            // The project folder becomes one subkey name with '|' for '\' and a trailing '|':
-            // "C:\P" gives "C:|P|".
-            string keyPath = @"HKEY_CURRENT_USER\Software\Talvovik Inc.\Wwise\OverrideOriginalFolder\Projects\" + Path.GetDirectoryName(in_projectPath).Replace('\\', '|');
+            // The project folder becomes one subkey name with '|' for each directory separator
+            // and a trailing '|': "C:\P" gives "C:|P|", and "/tmp/P" under Mono "|tmp|P|".
+            string keyPath = @"HKEY_CURRENT_USER\Software\Talvovik Inc.\Wwise\OverrideOriginalFolder\Projects\" + Path.GetDirectoryName(in_projectPath).Replace(Path.DirectorySeparatorChar, '|');
             if (keyPath[keyPath.Length - 1] != '|')
                 keyPath += '|';
 

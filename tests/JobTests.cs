@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
+using Microsoft.Win32;
 using Xunit;
 
 // Job writes Info.txt and Originals.txt to the one temp folder.
@@ -38,6 +39,7 @@ namespace WwiseProjectZipper.Tests
             WriteWav("Originals/SFX/s.wav", 10);
             WriteWav("Other/o.wav", 10);
             Write("Sub/c.prof", "capture");
+            Write(".git/HEAD", "ref");
         }
 
         public void Dispose()
@@ -56,7 +58,7 @@ namespace WwiseProjectZipper.Tests
             Assert.Equal("<WwiseDocument/>", entries["P.wproj"]);
             Assert.Equal("unit", entries["Actors/a.wwu"]);
             foreach (string name in entries.Keys)
-                Assert.DoesNotMatch(@"\.zip$|\.akd$|\.cache|GeneratedSoundBanks|\.backup", name);
+                Assert.DoesNotMatch(@"\.zip$|\.akd$|\.cache|GeneratedSoundBanks|\.backup|\.git", name);
         }
 
         [Fact]
@@ -83,6 +85,63 @@ namespace WwiseProjectZipper.Tests
             File.Delete(m_projectPath);
 
             Assert.StartsWith("An error occurred while creating the zip file:\n", Run(false, false, false, false, false));
+        }
+
+        [Fact]
+        public void OriginalsComeFromUserOverrideThenProjectFileThenDefault()
+        {
+            OriginalsInfo info = ProjectSettings.GetOriginals(m_projectPath);
+            Assert.Equal(OriginalsInfo.Level.Project, info.m_level);
+            Assert.Equal(Path.Combine(m_projectDir, "Originals"), info.m_path);
+
+            Write("P.wproj", "<MiscSettingEntry Name=\"Originals\"><![CDATA[Media]]></MiscSettingEntry>");
+            info = ProjectSettings.GetOriginals(m_projectPath);
+            Assert.Equal(OriginalsInfo.Level.Project, info.m_level);
+            Assert.Equal(Path.Combine(m_projectDir, "Media"), info.m_path);
+
+            string subKey = @"Software\Talvovik Inc.\Wwise\OverrideOriginalFolder\Projects\" + m_projectDir.Replace(Path.DirectorySeparatorChar, '|') + "|";
+            string userPath = Path.Combine(m_root, "UserOriginals");
+            Registry.SetValue(@"HKEY_CURRENT_USER\" + subKey, "Active", 1);
+            Registry.SetValue(@"HKEY_CURRENT_USER\" + subKey, "Path", userPath);
+            try
+            {
+                info = ProjectSettings.GetOriginals(m_projectPath);
+                Assert.Equal(OriginalsInfo.Level.User, info.m_level);
+                Assert.Equal(userPath, info.m_path);
+
+                Assert.Equal("", Run(false, false, false, false, false));
+                Assert.Contains("Setting Level: User", ReadZip()["Info.txt"]);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(subKey);
+            }
+        }
+
+        [Fact]
+        public void WavAndMidOptionsPackOnlyTheirOwnMedia()
+        {
+            Assert.Equal("", Run(false, true, false, false, false));
+            Dictionary<string, string> entries = ReadZip();
+            Assert.True(entries.ContainsKey("Originals/SFX/s.wav"));
+            Assert.True(entries.ContainsKey("Other/o.wav"));
+            Assert.False(entries.ContainsKey("Originals/SFX/m.mid"));
+
+            Assert.Equal("", Run(false, false, true, false, false));
+            entries = ReadZip();
+            Assert.Equal("MThd", entries["Originals/SFX/m.mid"]);
+            Assert.False(entries.ContainsKey("Originals/SFX/s.wav"));
+            Assert.False(entries.ContainsKey("Other/o.wav"));
+        }
+
+        [Fact]
+        public void ProfilerCapturesGoToTheRootOnlyWithTheOption()
+        {
+            Assert.Equal("", Run(false, false, false, true, false));
+            Assert.Equal("capture", ReadZip()["c.prof"]);
+
+            Assert.Equal("", Run(false, false, false, false, false));
+            Assert.False(ReadZip().ContainsKey("c.prof"));
         }
 
         private string Run(bool in_bMediaInfo, bool in_bWav, bool in_bMid, bool in_bProfiler, bool in_bCancel)
