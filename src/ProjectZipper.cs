@@ -42,8 +42,7 @@ namespace WwiseProjectZipper
                 // newlines.
                 Regex regex = new Regex("<MiscSettingEntry Name=\"Originals\"><!\\[CDATA\\[(.+)\\]\\]></MiscSettingEntry>");
 
-                TextReader textReader = File.OpenText(in_projectPath);
-                Match match = regex.Match(textReader.ReadToEnd());
+                Match match = regex.Match(File.ReadAllText(in_projectPath));
                 if (match.Groups.Count > 1)
                     originalsInfo.m_path = match.Groups[1].Value;
 
