@@ -76,7 +76,10 @@ namespace WwiseProjectZipper
             catch (Exception e)
             {
                 // Any failure, including I/O on a source file, becomes a message instead of
-                // reaching the worker.
+                // reaching the worker. After Stop it is null: a file cut short by cancellation
+                // makes closing the stream throw.
+                if (m_worker.CancellationPending)
+                    return null;
                 return "An error occurred while creating the zip file:\n" + e.Message;
             }
 
@@ -249,7 +252,8 @@ namespace WwiseProjectZipper
             int nFiles = 0;
             foreach (string mediaFile in in_mediaFiles)
             {
-                string strippedFile = mediaFile.Remove(0, in_originalsFolder.Length);
+                // Files outside the originals folder keep their full path.
+                string strippedFile = mediaFile.Contains(in_originalsFolder) ? mediaFile.Remove(0, in_originalsFolder.Length) : mediaFile;
 
                 // To allow cancellation, sleep at regular intevals. Sleeping here was chosen because it allow immediate Cancel response time, at the expense of being slightly slower.
                 nFiles++;

@@ -37,7 +37,7 @@ namespace WwiseProjectZipper.Tests
             Write("Originals/SFX/m.mid", "MThd");
             Write("Originals/SFX/bad.wav", "not a wav file");
             WriteWav("Originals/SFX/s.wav", 10);
-            WriteWav("Other/o.wav", 10);
+            WriteWav("Other/o.wav", 2000);
             Write("Sub/c.prof", "capture");
             Write(".git/HEAD", "ref");
         }
@@ -71,12 +71,17 @@ namespace WwiseProjectZipper.Tests
             Assert.Contains(sfx + "s.wav\t0x0001\t2\t0x00000000\t44100\t176400\t4\t16\t10" + Environment.NewLine, table);
             Assert.Contains(sfx + "m.mid\tN/A\tN/A\tN/A\tN/A\tN/A\tN/A\tN/A\tN/A", table);
             Assert.Contains(sfx + "bad.wav\tN/A\tN/A\tN/A\tN/A\tN/A\tN/A\tN/A\tN/A", table);
+            Assert.Contains(Environment.NewLine + Path.Combine(m_projectDir, "Other", "o.wav") + "\t0x0001\t2\t0x00000000\t44100\t176400\t4\t16\t2000" + Environment.NewLine, table);
         }
 
         [Fact]
         public void StopReturnsNull()
         {
             Assert.Null(Run(true, true, true, true, true));
+
+            // o.wav is larger than one 4096-byte copy, so Stop cuts its entry short.
+            string oWav = Path.DirectorySeparatorChar + "Other" + Path.DirectorySeparatorChar + "o.wav";
+            Assert.Null(Run(false, true, false, false, false, "Zipping '" + oWav + "'"));
         }
 
         [Fact]
@@ -144,13 +149,21 @@ namespace WwiseProjectZipper.Tests
             Assert.False(ReadZip().ContainsKey("c.prof"));
         }
 
-        private string Run(bool in_bMediaInfo, bool in_bWav, bool in_bMid, bool in_bProfiler, bool in_bCancel)
+        /// <summary>
+        /// in_cancelOn, when given, presses Stop as soon as that progress text is reported.
+        /// </summary>
+        private string Run(bool in_bMediaInfo, bool in_bWav, bool in_bMid, bool in_bProfiler, bool in_bCancel, string in_cancelOn = null)
         {
             BackgroundWorker worker = new BackgroundWorker();
             worker.WorkerReportsProgress = true;
             worker.WorkerSupportsCancellation = true;
             if (in_bCancel)
                 worker.CancelAsync();
+            worker.ProgressChanged += (sender, e) =>
+            {
+                if (e.UserState is ProgressInfo && ((ProgressInfo)e.UserState).Text == in_cancelOn)
+                    worker.CancelAsync();
+            };
 
             PackageSettings settings = new PackageSettings(m_projectPath, m_zipPath, in_bMediaInfo, in_bWav, in_bMid, in_bProfiler);
             return new Job(settings, worker).Start();
