@@ -50,7 +50,7 @@ namespace WwiseProjectZipper.Tests
         [Fact]
         public void PackagesProjectAndLeavesOutArchivesAndGeneratedFolders()
         {
-            Assert.Equal("", Run(false, false, false, false, false));
+            Assert.Equal("", Run(false, false, false, false));
 
             Dictionary<string, string> entries = ReadZip();
             Assert.Contains("Project File: '" + m_projectPath + "'", entries["Info.txt"]);
@@ -64,7 +64,7 @@ namespace WwiseProjectZipper.Tests
         [Fact]
         public void MediaInfoListsWavFormatAndNotAvailableRows()
         {
-            Assert.Equal("", Run(true, false, false, false, false));
+            Assert.Equal("", Run(true, false, false, false));
 
             string table = ReadZip()["Originals.txt"];
             string sfx = Path.DirectorySeparatorChar + "SFX" + Path.DirectorySeparatorChar;
@@ -77,11 +77,11 @@ namespace WwiseProjectZipper.Tests
         [Fact]
         public void StopReturnsNull()
         {
-            Assert.Null(Run(true, true, true, true, true));
+            Assert.Null(Run(true, true, true, true, "Finding all project files..."));
 
             // o.wav is larger than one 4096-byte copy, so Stop cuts its entry short.
             string oWav = Path.DirectorySeparatorChar + "Other" + Path.DirectorySeparatorChar + "o.wav";
-            Assert.Null(Run(false, true, false, false, false, "Zipping '" + oWav + "'"));
+            Assert.Null(Run(false, true, false, false, "Zipping '" + oWav + "'"));
         }
 
         [Fact]
@@ -89,7 +89,7 @@ namespace WwiseProjectZipper.Tests
         {
             File.Delete(m_projectPath);
 
-            Assert.StartsWith("An error occurred while creating the zip file:\n", Run(false, false, false, false, false));
+            Assert.StartsWith("An error occurred while creating the zip file:\n", Run(false, false, false, false));
         }
 
         [Fact]
@@ -114,7 +114,7 @@ namespace WwiseProjectZipper.Tests
                 Assert.Equal(OriginalsInfo.Level.User, info.m_level);
                 Assert.Equal(userPath, info.m_path);
 
-                Assert.Equal("", Run(false, false, false, false, false));
+                Assert.Equal("", Run(false, false, false, false));
                 Assert.Contains("Setting Level: User", ReadZip()["Info.txt"]);
             }
             finally
@@ -126,13 +126,13 @@ namespace WwiseProjectZipper.Tests
         [Fact]
         public void WavAndMidOptionsPackOnlyTheirOwnMedia()
         {
-            Assert.Equal("", Run(false, true, false, false, false));
+            Assert.Equal("", Run(false, true, false, false));
             Dictionary<string, string> entries = ReadZip();
             Assert.True(entries.ContainsKey("Originals/SFX/s.wav"));
             Assert.True(entries.ContainsKey("Other/o.wav"));
             Assert.False(entries.ContainsKey("Originals/SFX/m.mid"));
 
-            Assert.Equal("", Run(false, false, true, false, false));
+            Assert.Equal("", Run(false, false, true, false));
             entries = ReadZip();
             Assert.Equal("MThd", entries["Originals/SFX/m.mid"]);
             Assert.False(entries.ContainsKey("Originals/SFX/s.wav"));
@@ -142,23 +142,21 @@ namespace WwiseProjectZipper.Tests
         [Fact]
         public void ProfilerCapturesGoToTheRootOnlyWithTheOption()
         {
-            Assert.Equal("", Run(false, false, false, true, false));
+            Assert.Equal("", Run(false, false, false, true));
             Assert.Equal("capture", ReadZip()["c.prof"]);
 
-            Assert.Equal("", Run(false, false, false, false, false));
+            Assert.Equal("", Run(false, false, false, false));
             Assert.False(ReadZip().ContainsKey("c.prof"));
         }
 
         /// <summary>
         /// in_cancelOn, when given, presses Stop as soon as that progress text is reported.
         /// </summary>
-        private string Run(bool in_bMediaInfo, bool in_bWav, bool in_bMid, bool in_bProfiler, bool in_bCancel, string in_cancelOn = null)
+        private string Run(bool in_bMediaInfo, bool in_bWav, bool in_bMid, bool in_bProfiler, string in_cancelOn = null)
         {
             BackgroundWorker worker = new BackgroundWorker();
             worker.WorkerReportsProgress = true;
             worker.WorkerSupportsCancellation = true;
-            if (in_bCancel)
-                worker.CancelAsync();
             worker.ProgressChanged += (sender, e) =>
             {
                 if (e.UserState is ProgressInfo && ((ProgressInfo)e.UserState).Text == in_cancelOn)
