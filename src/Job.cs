@@ -58,7 +58,7 @@ namespace WwiseProjectZipper
                     if (m_worker.CancellationPending)
                         return null;
 
-                    if (m_settings.MakeMedioInfoFile)
+                    if (m_settings.MakeMediaInfoFile)
                         AddMediaInfoFile(projectInfo.m_originals.m_path, mediaFiles, zipStream);
 
                     // .wav files go in with PackWavFiles and .mid files with PackMidFiles.

@@ -58,7 +58,7 @@ namespace WwiseProjectZipper
             }
         }
 
-        public bool MakeMedioInfoFile
+        public bool MakeMediaInfoFile
         {
             get
             {
